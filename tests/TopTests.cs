@@ -12,6 +12,7 @@ using Xunit;
 public class TopTests : InTempFolder
 {
     string activities = "{\"promotion_activity_get_response\":{\"activitys\":{\"activity\":[{\"coupon_id\":1,\"status\":\"enabled\"},{\"coupon_id\":2,\"status\":\"disabled\"}]}}}";
+    string detailError;
     List<long> claims = new List<long>();
     NameValueCollection last;
     CFTopManup top;
@@ -43,7 +44,7 @@ public class TopTests : InTempFolder
             case "taobao.promotion.coupons.get":
                 return "{\"promotion_coupons_get_response\":{\"coupons\":{\"coupon\":[{\"end_time\":\"2030-01-31 23:59:59\"}]}}}";
             case "taobao.promotion.coupondetail.get":
-                return js.Serialize(new { promotion_coupondetail_get_response = new { total_results = claims.Count, coupon_details = new { coupon_detail =
+                return detailError ?? js.Serialize(new { promotion_coupondetail_get_response = new { total_results = claims.Count, coupon_details = new { coupon_detail =
                     claims.Skip(page * size).Take(size).Select(n => new { coupon_number = n, buyer_nick = "buyer" + n % 100, channel = "taobao", state = "unused" }) } } });
             default:
                 return js.Serialize(new { trades_sold_get_response = new { has_next = page * size < 60, trades = new { trade =
@@ -100,6 +101,9 @@ public class TopTests : InTempFolder
         Assert.Contains("你还没有订购优惠券服务", Assert.Throws<Exception>(() => top.qryAllYhq(ref isFirst)).Message);
         activities = "{\"error_response\":{\"msg\":\"session expired\"}}";
         Assert.Contains("session expired", Assert.Throws<Exception>(() => top.qryAllYhq(ref isFirst)).Message);
+        activities = "{\"promotion_activity_get_response\":{\"activitys\":{\"activity\":[{\"coupon_id\":1,\"status\":\"enabled\"}]}}}";
+        detailError = "{\"error_response\":{\"msg\":\"coupon busy\"}}";
+        Assert.Contains("coupon busy", Assert.Throws<Exception>(() => top.qryAllYhq(ref isFirst)).Message);
     }
 
     [Fact]

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -54,14 +55,11 @@ namespace TaobaoNetwork
                 {
                     try
                     {
-                        object[] rows = (object[])js.DeserializeObject(line);
-                        int width = 0;
-                        foreach (object[] row in rows)
-                            width = Math.Max(width, row.Length);
-                        string[,] data = new string[rows.Length, width];
+                        object[][] rows = ((object[])js.DeserializeObject(line)).Cast<object[]>().ToArray();
+                        string[,] data = new string[rows.Length, rows.Max(r => r.Length)];
                         for (int i = 0; i < rows.Length; i++)
-                            for (int j = 0; j < ((object[])rows[i]).Length; j++)
-                                data[i, j] = (string)((object[])rows[i])[j];
+                            for (int j = 0; j < rows[i].Length; j++)
+                                data[i, j] = (string)rows[i][j];
                         lock (this)
                         {
                             HandleData(data);

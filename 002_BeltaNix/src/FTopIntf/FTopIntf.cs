@@ -189,7 +189,7 @@ namespace FTopIntf
                     lastTotal[cid] = nLastTotal;
                 }
             }
-            else throw new Exception("查询优惠券total_results时出错:" + Environment.NewLine + dictValue.ToString());
+            else throw new Exception("查询优惠券total_results时出错:" + Environment.NewLine + js.Serialize(dictValue));
 
             return nLastTotal;
         }
