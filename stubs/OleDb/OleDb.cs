@@ -3,8 +3,9 @@
  * implemented" under Mono. It holds only the classes and members that the program calls and hands
  * the work on to SQLite through Mono.Data.Sqlite. The Data Source of the connection string is the
  * SQLite file; a file that does not exist yet is made from the schema of the same name beside the
- * program (yhq.mdb from yhq.sql), in the WAL journal, so that a reader left open does not lock out
- * the writes that follow. The given Jet SQL runs as written: ? is bound by position, #date#
+ * program (yhq.mdb from yhq.sql). Every connection asks for the WAL journal (Mono.Data.Sqlite would
+ * otherwise switch it back on each open), so that a reader left open does not lock out the writes
+ * that follow. The given Jet SQL runs as written: ? is bound by position, #date#
  * literals become text that orders by time, + joins strings and CStr becomes a cast; SQLite has
  * IIF of its own.
  */
