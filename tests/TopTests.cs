@@ -32,7 +32,7 @@ public class TopTests : InTempFolder
         return top;
     }
 
-    // Coupon details are paged from 0, as qryAllYhq counts them; sold trades from 1, 60 in all.
+    // Coupon details and sold trades are paged from 1; there are 60 trades in all.
     string Api(NameValueCollection f)
     {
         JavaScriptSerializer js = new JavaScriptSerializer();
@@ -45,7 +45,7 @@ public class TopTests : InTempFolder
                 return "{\"promotion_coupons_get_response\":{\"coupons\":{\"coupon\":[{\"end_time\":\"2030-01-31 23:59:59\"}]}}}";
             case "taobao.promotion.coupondetail.get":
                 return detailError ?? js.Serialize(new { promotion_coupondetail_get_response = new { total_results = claims.Count, coupon_details = new { coupon_detail =
-                    claims.Skip(page * size).Take(size).Select(n => new { coupon_number = n, buyer_nick = "buyer" + n % 100, channel = "taobao", state = "unused" }) } } });
+                    claims.Skip((page - 1) * size).Take(size).Select(n => new { coupon_number = n, buyer_nick = "buyer" + n % 100, channel = "taobao", state = "unused" }) } } });
             default:
                 return js.Serialize(new { trades_sold_get_response = new { has_next = page * size < 60, trades = new { trade =
                     Enumerable.Range((page - 1) * size + 1, Math.Min(size, 60 - (page - 1) * size)).Select(i => new { buyer_nick = "b" + i, created = "2026-12-18 10:00:00", tid = 4000000000L + i, modified = "2026-12-18 11:00:00" }) } } });
@@ -74,6 +74,13 @@ public class TopTests : InTempFolder
         top.qryAllYhq(ref isFirst);
         Assert.Equal(new[] { 20000000002L }, Stored());
         Assert.Equal("buyer2:【老顾客|vip|交易2次|访问5次】\r\n", top.gStrLK);
+
+        Sql("yhq.mdb", "create trigger busy before insert on tyhq begin select raise(abort, 'database is locked'); end");
+        claims.Add(20000000003L);
+        Assert.Contains("database is locked", Assert.Throws<Exception>(() => top.qryAllYhq(ref isFirst)).Message);
+        Sql("yhq.mdb", "drop trigger busy");
+        top.qryAllYhq(ref isFirst);
+        Assert.Equal(new[] { 20000000002L, 20000000003L }, Stored());
     }
 
     [Fact]

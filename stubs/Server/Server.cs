@@ -217,11 +217,11 @@ class Server
                     new { coupon_id = int.Parse(act[1]), end_time = act[3] } } } } };
                 break;
             case "taobao.promotion.coupondetail.get":
-                // Page p holds the claims p*size+1 to (p+1)*size, as qryAllYhq counts them.
+                // Pages from 1: page p holds the claims (p-1)*size+1 to p*size.
                 List<string[]> claims = data.Where(d => d[0] == "coupon" && d[1] == form["coupon_id"]).ToList();
                 int size = int.Parse(form["page_size"]);
                 reply = new { promotion_coupondetail_get_response = new { total_results = claims.Count, coupon_details = new { coupon_detail =
-                    claims.Skip(int.Parse(form["page_no"]) * size).Take(size).Select(c => new { coupon_number = long.Parse(c[2]), buyer_nick = c[3], channel = c[4], state = c[5] }) } } };
+                    claims.Skip((int.Parse(form["page_no"]) - 1) * size).Take(size).Select(c => new { coupon_number = long.Parse(c[2]), buyer_nick = c[3], channel = c[4], state = c[5] }) } } };
                 break;
             case "taobao.trades.sold.get":
                 // Trades created in [start_created, end_created), pages from 1, with the fields asked for.

@@ -495,8 +495,7 @@ namespace FTopIntf
                     {
                         req1.PageSize = 20;
                         req1.PageNo = lastTotal[cid]/20 + 1L;
-                        req1.PageNo = req1.PageNo - 1;
-                        long nTotalSum = (long)(req1.PageNo * req1.PageSize);
+                        long nTotalSum = (long)((req1.PageNo - 1) * req1.PageSize);
                         //写成循环
                         do
                         {
@@ -520,18 +519,21 @@ namespace FTopIntf
                                         {
                                             long coupon_number = (long)dictValue["coupon_number"];
                                             // A coupon already in gListCN is not inserted again,
-                                            // even if it reappears in the listing.
+                                            // even if it reappears in the listing; it is added
+                                            // only once its insert succeeded.
                                             if (gListCN.IndexOf(coupon_number) < 0)
                                             {
-                                                gListCN.Add(coupon_number);
                                                 insertToTb(dictValue);
+                                                gListCN.Add(coupon_number);
                                             }
                                         }
                                         catch (Exception e1)
                                         {
                                             // Insert errors are collected instead of thrown so the
                                             // other coupons and activities are still processed.
-                                            // They are reported together after isFirst is cleared.
+                                            // They are reported together after isFirst is cleared,
+                                            // and the totals are then kept so the next call reads
+                                            // the failed coupons again.
                                             strRat = strRat + e1.Message + ";";
                                         }
                                     }
@@ -542,7 +544,7 @@ namespace FTopIntf
                         }
                         while (nTotalSum < nTotal);
                         //每个cid中最大数量都更新一下
-                        lastTotal[cid] = nTotal;
+                        if (strRat == "") lastTotal[cid] = nTotal;
                     }
                 }
                 isFirst = false;
