@@ -59,10 +59,11 @@ public abstract class InTempFolder
     public static DataTable Sql(string file, string sql)
     {
         using (SqliteConnection con = new SqliteConnection("Data Source=" + file + ";Journal Mode=WAL"))
+        using (SqliteCommand cmd = new SqliteCommand(sql, con))
         {
             con.Open();
             DataTable table = new DataTable();
-            table.Load(new SqliteCommand(sql, con).ExecuteReader());
+            table.Load(cmd.ExecuteReader());
             return table;
         }
     }

@@ -122,6 +122,7 @@ public class ServiceTests : InTempFolder
 
         peer.Client.GetVR("shop1");
         Assert.Equal(row["createDate"], DateTime.Parse((string)peer.Receive()[2]));
+        Assert.False(File.Exists("yhqClient.mdb-wal"));
     }
 
     [Fact]
@@ -139,6 +140,7 @@ public class ServiceTests : InTempFolder
         tb.HandleData(new[,] { { "8300", "", "g3", "buyer3" } });
         Assert.Equal("buyer3", Sql("yhqClient.mdb", "select buyer_nick from visitRecord where buyer_guid='g3'").Rows[0][0]);
         Assert.Equal("buyer2\r\nbuyer3\r\n", tb.visitMsg);
+        Assert.False(File.Exists("yhqClient.mdb-wal"));
 
         Assert.Throws<Exception>(() => tb.HandleData(new[,] { { "8201", "没有这个店铺" } }));
     }

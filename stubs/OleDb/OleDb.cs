@@ -19,7 +19,7 @@ namespace System.Data.OleDb
 {
     public enum OleDbType { BigInt, Date, VarWChar }
 
-    public class OleDbConnection
+    public class OleDbConnection : IDisposable
     {
         internal SqliteConnection Sqlite;
         private string file;
@@ -49,6 +49,11 @@ namespace System.Data.OleDb
         public void Close()
         {
             Sqlite.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
     }
 
@@ -129,16 +134,19 @@ namespace System.Data.OleDb
 
         public OleDbDataReader ExecuteReader()
         {
-            return new OleDbDataReader(ToSqlite().ExecuteReader());
+            SqliteCommand cmd = ToSqlite();
+            return new OleDbDataReader(cmd, cmd.ExecuteReader());
         }
     }
 
-    public class OleDbDataReader
+    public class OleDbDataReader : IDisposable
     {
+        private SqliteCommand cmd;
         private SqliteDataReader reader;
 
-        internal OleDbDataReader(SqliteDataReader reader)
+        internal OleDbDataReader(SqliteCommand cmd, SqliteDataReader reader)
         {
+            this.cmd = cmd;
             this.reader = reader;
         }
 
@@ -150,6 +158,12 @@ namespace System.Data.OleDb
         public object this[string name]
         {
             get { return reader[name]; }
+        }
+
+        public void Dispose()
+        {
+            reader.Dispose();
+            cmd.Dispose();
         }
     }
 
@@ -169,7 +183,8 @@ namespace System.Data.OleDb
 
         public int Fill(DataSet dataSet)
         {
-            using (SqliteDataAdapter adapter = new SqliteDataAdapter(selectCommand.ToSqlite()))
+            using (SqliteCommand cmd = selectCommand.ToSqlite())
+            using (SqliteDataAdapter adapter = new SqliteDataAdapter(cmd))
             {
                 return adapter.Fill(dataSet);
             }

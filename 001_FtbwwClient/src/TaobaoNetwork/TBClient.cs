@@ -54,7 +54,7 @@ namespace TaobaoNetwork
             {
                 // The dictionary is cleared only after the fill succeeds, so a failed read keeps
                 // the previous entries.
-                OleDbConnection conIsExist = new OleDbConnection(conString);
+                using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
                 string insertSql = "select * from goodsInfo";
 
@@ -87,7 +87,7 @@ namespace TaobaoNetwork
             // stay in column order; nulls become empty strings and any failure is swallowed.
             try
             {
-                OleDbConnection conIsExist = new OleDbConnection(conString);
+                using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
                 string insertSql = "insert into goodsInfo(goodsID,goodsTitle) values(?,?)";
 
@@ -156,7 +156,7 @@ namespace TaobaoNetwork
                         visitMsg = visitMsg + buyer_nick + "\r\n";
                     }
                     //插入一条记录 guid是空的
-                    OleDbConnection conIn = new OleDbConnection(conString);
+                    using OleDbConnection conIn = new OleDbConnection(conString);
                     conIn.Open();
                     // Only the nick and the home page are bound, in that order; guid, city and IP
                     // are written empty, guidFlag is '253', and the current time is embedded as a
@@ -215,7 +215,7 @@ namespace TaobaoNetwork
                 visitMsg = visitMsg + ParamOut[3] + "\r\n";
 
                 //更新访问记录表
-                OleDbConnection conIsExist = new OleDbConnection(conString);
+                using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
                 string insertSql = "update visitRecord set buyer_nick=? where buyer_guid=?";
 
@@ -244,7 +244,7 @@ namespace TaobaoNetwork
                 try
                 {
                     //更新访问记录表
-                    OleDbConnection conIsExist = new OleDbConnection(conString);
+                    using OleDbConnection conIsExist = new OleDbConnection(conString);
                     conIsExist.Open();
                     string insertSql = "update visitRecord set buyer_nick=? where buyer_nick='' and buyer_guid=?";
 
@@ -335,10 +335,10 @@ namespace TaobaoNetwork
             try
             {
                 //更新访问记录表
-                OleDbConnection conIsExist = new OleDbConnection(conString);
+                using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
                 OleDbCommand myCmd = new OleDbCommand("select max(createdate) as maxCreatedate from visitRecord", conIsExist);
-                OleDbDataReader myDataReader = myCmd.ExecuteReader();
+                using OleDbDataReader myDataReader = myCmd.ExecuteReader();
                 myDataReader.Read();
                 if (!string.IsNullOrEmpty(myDataReader["maxCreatedate"].ToString()))
                 {
@@ -491,7 +491,7 @@ namespace TaobaoNetwork
                     }
                 }
 
-                OleDbConnection conIn = new OleDbConnection(conString);
+                using OleDbConnection conIn = new OleDbConnection(conString);
 
                 conIn.Open();
                 OleDbCommand myCmd = new OleDbCommand("insert into visitRecord(buyer_guid,buyer_nick,preUrl,buyer_city,rtime,guidFlag,buyer_ip,preUrlTitle) values(?,?,?,?,?,?,?,?)", conIn);

@@ -219,7 +219,7 @@ namespace FTopIntf
         /// </summary>
         public DataTable getCouponNumber() {
             try{
-                OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
+                using OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
                 con1.Open();
                 string qrySql = "select coupon_number from tyhq where rtime>#";
                 DateTime dateNow = DateTime.Now;
@@ -247,7 +247,7 @@ namespace FTopIntf
             try
             {
                 gListCN.Clear();
-                OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
+                using OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
                 con1.Open();
                 string qrySql = "select coupon_number from tyhq where rtime>#";
                 DateTime dateNow = DateTime.Now;
@@ -278,7 +278,7 @@ namespace FTopIntf
         {
             try
             {
-                OleDbConnection con1 = new OleDbConnection(conString);
+                using OleDbConnection con1 = new OleDbConnection(conString);
                 con1.Open();
                 // buyerType rules: any trade means an old customer, more than 2 visits a frequent
                 // one, 1 or 2 visits an occasional one, otherwise first visit. For description
@@ -335,7 +335,7 @@ namespace FTopIntf
                 }
                 DateTime dateTBg= DateTime.Parse(aStrBg);
                 DateTime dateEd= DateTime.Parse(aStrEd);
-                OleDbConnection con1 = new OleDbConnection(conString);
+                using OleDbConnection con1 = new OleDbConnection(conString);
                 OleDbCommand odc = new OleDbCommand("insert into trade_his(buyer_nick,trade_date,trade_id,modify_time) values(?,?,?,?) ", con1);
                 OleDbParameter param = new OleDbParameter();
                 param.OleDbType = OleDbType.VarWChar;
@@ -415,7 +415,7 @@ namespace FTopIntf
             try
             {
                 gListTSID.Clear();
-                OleDbConnection con1 = new OleDbConnection(conString);
+                using OleDbConnection con1 = new OleDbConnection(conString);
                 con1.Open();
                 OleDbCommand cmd1 = new OleDbCommand("select trade_id from trade_his"
                     + " where trade_date>=? and trade_date<?", con1);
