@@ -71,9 +71,8 @@ namespace TaobaoNetwork
                 {
                     goodsID = dt.Rows[i]["goodsID"].ToString();
                     goodsTitle = dt.Rows[i]["goodsTitle"].ToString();
-                    // A duplicate goodsID makes Add throw and the empty catch ends the loop,
-                    // leaving only the rows read before it.
-                    DctGoodsIdnTitle.Add(goodsID, goodsTitle);
+                    // A duplicate goodsID keeps the title of its last row.
+                    DctGoodsIdnTitle[goodsID] = goodsTitle;
                 }
             }
             catch
@@ -149,9 +148,8 @@ namespace TaobaoNetwork
                 if (ret == "")
                 {
                     string buyer_nick = ParamOut[2];
-                    // A substring test on the trimmed nick: "ann" is skipped when "joanna" is
-                    // already listed, while the appended text keeps the untrimmed nick.
-                    if (visitMsg.IndexOf(buyer_nick.Trim()) == -1)
+                    // Each nick is listed once, as a whole line.
+                    if (("\r\n" + visitMsg).IndexOf("\r\n" + buyer_nick + "\r\n") == -1)
                     {
                         visitMsg = visitMsg + buyer_nick + "\r\n";
                     }
@@ -480,7 +478,7 @@ namespace TaobaoNetwork
                 // A blank nick skips visitMsg and the update, but the visit row is still inserted.
                 if (buyer_nick.Trim() != "")//昵称不为空计入来访记录
                 {
-                    if (visitMsg.IndexOf(buyer_nick.Trim()) == -1)
+                    if (("\r\n" + visitMsg).IndexOf("\r\n" + buyer_nick + "\r\n") == -1)
                     {
                         visitMsg = visitMsg + buyer_nick + "\r\n";
                     }

@@ -51,7 +51,7 @@ namespace tbGoodsInfo
             hwReq.KeepAlive = false;
 
             // The response is always decoded as GB2312, whatever encoding the server declares.
-            StreamReader readerReceive = new StreamReader(hwResp.GetResponseStream(), Encoding.GetEncoding("GB2312"));
+            using StreamReader readerReceive = new StreamReader(hwResp.GetResponseStream(), Encoding.GetEncoding("GB2312"));
 
             return readerReceive.ReadToEnd();
         }
