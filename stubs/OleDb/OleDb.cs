@@ -4,10 +4,10 @@
  * the work on to SQLite through Mono.Data.Sqlite. The Data Source of the connection string is the
  * SQLite file; a file that does not exist yet is made from the schema of the same name beside the
  * program (yhq.mdb from yhq.sql). Every connection asks for the WAL journal (Mono.Data.Sqlite would
- * otherwise switch it back on each open), so that a reader left open does not lock out the writes
- * that follow. The given Jet SQL runs as written: ? is bound by position, #date#
- * literals become text that orders by time, + joins strings and CStr becomes a cast; SQLite has
- * IIF of its own.
+ * otherwise switch it back on each open), so that a connection left open, as CFTopManup keeps one
+ * for its coupon inserts, does not lock out the others. The given Jet SQL runs as written: ? is
+ * bound by position, #date# literals become text that orders by time, + joins strings and CStr
+ * becomes a cast; SQLite has IIF of its own.
  */
 using System.Collections.Generic;
 using System.Globalization;
