@@ -56,9 +56,9 @@ namespace TaobaoNetwork
                 // the previous entries.
                 using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
-                string insertSql = "select * from goodsInfo";
+                string selectSql = "select * from goodsInfo";
 
-                OleDbDataAdapter da = new OleDbDataAdapter(insertSql, conIsExist);
+                OleDbDataAdapter da = new OleDbDataAdapter(selectSql, conIsExist);
                 DataSet ds = new DataSet();
                 da.Fill(ds);
                 DataTable dt = ds.Tables[0];
@@ -215,9 +215,9 @@ namespace TaobaoNetwork
                 //更新访问记录表
                 using OleDbConnection conIsExist = new OleDbConnection(conString);
                 conIsExist.Open();
-                string insertSql = "update visitRecord set buyer_nick=? where buyer_guid=?";
+                string updateSql = "update visitRecord set buyer_nick=? where buyer_guid=?";
 
-                OleDbCommand oc = new OleDbCommand(insertSql, conIsExist);
+                OleDbCommand oc = new OleDbCommand(updateSql, conIsExist);
                 oc.Parameters.AddWithValue("@buyer_nick", buyer_nick ?? "");
                 oc.Parameters.AddWithValue("@buyer_guid", buyer_guid ?? "");
                 oc.ExecuteNonQuery();
@@ -244,9 +244,9 @@ namespace TaobaoNetwork
                     //更新访问记录表
                     using OleDbConnection conIsExist = new OleDbConnection(conString);
                     conIsExist.Open();
-                    string insertSql = "update visitRecord set buyer_nick=? where buyer_nick='' and buyer_guid=?";
+                    string updateSql = "update visitRecord set buyer_nick=? where buyer_nick='' and buyer_guid=?";
 
-                    OleDbCommand oc = new OleDbCommand(insertSql, conIsExist);
+                    OleDbCommand oc = new OleDbCommand(updateSql, conIsExist);
                     oc.Parameters.AddWithValue("@buyer_nick", buyer_nick ?? "");
                     oc.Parameters.AddWithValue("@buyer_guid", buyer_guid ?? "");
                     oc.ExecuteNonQuery();
@@ -421,9 +421,9 @@ namespace TaobaoNetwork
                 // Column 2 is the referring URL; for example "item.htm?id=123" gives item id
                 // "123".
                 string ret = ParamOut[1];
-                string prerl = ParamOut[2];
+                string preUrl = ParamOut[2];
                 //拿到itemid
-                string itemid = wii.GetItemid(prerl);
+                string itemid = wii.GetItemid(preUrl);
 
                 string Title = "";
                 //取商品标题
@@ -438,7 +438,7 @@ namespace TaobaoNetwork
                     // has no dotted host, GetDomain returns "" and IndexOf("") is 0, so every such
                     // URL passes; a null homePage makes GetDomain throw and the catch drops the
                     // row.
-                    if (prerl.IndexOf(wii.GetDomain(userInfo.homePage)) > -1)
+                    if (preUrl.IndexOf(wii.GetDomain(userInfo.homePage)) > -1)
                     {
                         Title = "首页";
                     }
@@ -452,7 +452,7 @@ namespace TaobaoNetwork
                     // An empty title means the page failed to load or does not mention the shop's
                     // domain, and the visit is not stored. A page without a title tag gives null,
                     // which passes this check and is saved to goodsInfo as an empty string.
-                    Title = wii.GetOneItem(prerl, userInfo.homePage).title;
+                    Title = wii.GetOneItem(preUrl, userInfo.homePage).title;
                     if (Title == "")
                         return;		//是其他网站，不抓取
 
@@ -465,15 +465,15 @@ namespace TaobaoNetwork
 
                 string createdate = DateTime.Now.ToString();
                 string buyer_nick = ParamOut[5];
-                string guiFlag = ParamOut[6];
+                string guidFlag = ParamOut[6];
                 string rtime = ParamOut[7];
 
                 // Columns 5, 6, 7, 9 and 13 give nick, flag, rtime, IP and guid, so a row shorter
                 // than 14 columns is dropped by the catch; addr138's result for the IP is stored
                 // as buyer_city.
-                string address = ParamOut[9];
+                string buyer_ip = ParamOut[9];
 
-                string buyer_city = addr138.GetIPAdress(address);
+                string buyer_city = addr138.GetIPAdress(buyer_ip);
                 string buyer_guid = ParamOut[13];
                 // A blank nick skips visitMsg and the update, but the visit row is still inserted.
                 if (buyer_nick.Trim() != "")//昵称不为空计入来访记录
@@ -482,10 +482,10 @@ namespace TaobaoNetwork
                     {
                         visitMsg = visitMsg + buyer_nick + "\r\n";
                     }
-                    if (guiFlag == "255") //是买家会员才直接计入数据库
+                    if (guidFlag == "255") //是买家会员才直接计入数据库
                     {
                         //更新是不是会员账号
-                        uptVR(buyer_guid, buyer_nick, guiFlag);
+                        uptVR(buyer_guid, buyer_nick, guidFlag);
                     }
                 }
 
@@ -495,11 +495,11 @@ namespace TaobaoNetwork
                 OleDbCommand myCmd = new OleDbCommand("insert into visitRecord(buyer_guid,buyer_nick,preUrl,buyer_city,rtime,guidFlag,buyer_ip,preUrlTitle) values(?,?,?,?,?,?,?,?)", conIn);
                 myCmd.Parameters.AddWithValue("@buyer_guid", buyer_guid ?? "");
                 myCmd.Parameters.AddWithValue("@buyer_nick", buyer_nick ?? "");
-                myCmd.Parameters.AddWithValue("@preUrl", prerl ?? "");
+                myCmd.Parameters.AddWithValue("@preUrl", preUrl ?? "");
                 myCmd.Parameters.AddWithValue("@buyer_city", buyer_city ?? "");
                 myCmd.Parameters.AddWithValue("@rtime", rtime ?? "");
-                myCmd.Parameters.AddWithValue("@guidFlag", guiFlag ?? "");
-                myCmd.Parameters.AddWithValue("@buyer_ip", address ?? "");
+                myCmd.Parameters.AddWithValue("@guidFlag", guidFlag ?? "");
+                myCmd.Parameters.AddWithValue("@buyer_ip", buyer_ip ?? "");
                 myCmd.Parameters.AddWithValue("@preUrlTitle", Title ?? "");
                 myCmd.ExecuteNonQuery();
 
