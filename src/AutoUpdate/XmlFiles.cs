@@ -41,8 +41,7 @@ namespace AutoUpdate
         /// <returns></returns>
         public XmlNode FindNode(string xPath)
         {
-            XmlNode node = SelectSingleNode(xPath);
-            return node;
+            return SelectSingleNode(xPath);
         }
 
         /// <summary>
@@ -67,8 +66,7 @@ namespace AutoUpdate
         {
             // Returns only the direct children of the first match, and throws when nothing
             // matches.
-            XmlNodeList allNode = SelectSingleNode(xPath).ChildNodes;
-            return allNode;
+            return SelectSingleNode(xPath).ChildNodes;
         }
     }
 }

@@ -207,8 +207,7 @@ namespace FTopIntf
                 dictValue2 = (Dictionary<string, object>)dictValue2["coupons"];
                 object[] ot2 = (object[])dictValue2["coupon"];
                 dictValue2 = (Dictionary<string, object>)ot2[0];
-                string strsendTime = (string)dictValue2["end_time"];
-                return strsendTime;
+                return (string)dictValue2["end_time"];
             }
             else throw new Exception("查询EndTime时出错:" + Environment.NewLine + rep2.Body);
         }
@@ -257,12 +256,10 @@ namespace FTopIntf
                 myDs1.Clear();
                 myDa1.Fill(myDs1);
                 DataTable dt1 = myDs1.Tables[0];
-                long l1 = 0;
                 for(int i1 = 0; i1 < dt1.Rows.Count;i1++){
                     // coupon_number is parsed through its text form, so a null value throws and
                     // aborts the load.
-                    l1 = long.Parse(dt1.Rows[i1]["coupon_number"].ToString());
-                    gListCN.Add(l1);
+                    gListCN.Add(long.Parse(dt1.Rows[i1]["coupon_number"].ToString()));
                 }
                 
                 con1.Close();
@@ -392,10 +389,8 @@ namespace FTopIntf
                     if (gListTSID.IndexOf(strtid) < 0)
                     {
                         odc.Parameters[0].Value = strbuyer_nick;
-                        strbuyer_nick = jsopt.dtJson.Rows[i1]["created"].ToString();
                         odc.Parameters[1].Value = DateTime.Parse(jsopt.dtJson.Rows[i1]["created"].ToString());
                         odc.Parameters[2].Value = strtid;
-                        strbuyer_nick = jsopt.dtJson.Rows[i1]["modified"].ToString();
                         odc.Parameters[3].Value = DateTime.Parse(jsopt.dtJson.Rows[i1]["modified"].ToString());
                         if (con1.State == ConnectionState.Closed) con1.Open();
                         odc.ExecuteNonQuery();
@@ -456,10 +451,9 @@ namespace FTopIntf
                 }
                 string strRat = "";
                 //2.对每个活动的优惠券进行查询
-                List<long> keylst = new List<long>();
                 // The keys are copied to a list because lastTotal values are assigned inside the
                 // loop.
-                keylst = lastTotal.Keys.ToList<long>();
+                List<long> keylst = lastTotal.Keys.ToList<long>();
                 foreach (long cid in keylst)
                 {
                     PromotionCoupondetailGetResponse rep1;
@@ -588,9 +582,7 @@ namespace FTopIntf
         //获取指定位置(curRow,colnum)
         public object GetColumeInfo(DataGridView dataGridView, int curRow, int colnum)
         {
-            object dkey = null;
-            dkey = dataGridView.Rows[curRow].Cells[colnum].Value;
-            return dkey;
+            return dataGridView.Rows[curRow].Cells[colnum].Value;
         }
 
         //设置指定位置(curRow,column)

@@ -204,13 +204,12 @@ namespace TaobaoNetwork
         {
             try
             {
-                string ret = ParamOut[1];
                 string buyer_guid = ParamOut[2];
                 string buyer_nick = ParamOut[3];
 
                 // Unlike the other paths there is no duplicate check, so a repeated nick is listed
                 // again.
-                visitMsg = visitMsg + ParamOut[3] + "\r\n";
+                visitMsg = visitMsg + buyer_nick + "\r\n";
 
                 //更新访问记录表
                 using OleDbConnection conIsExist = new OleDbConnection(conString);
@@ -420,7 +419,6 @@ namespace TaobaoNetwork
             {
                 // Column 2 is the referring URL; for example "item.htm?id=123" gives item id
                 // "123".
-                string ret = ParamOut[1];
                 string preUrl = ParamOut[2];
                 //拿到itemid
                 string itemid = wii.GetItemid(preUrl);
