@@ -75,7 +75,7 @@ namespace FTopIntf
             Fappsecret = appsecret;
             FSessionkey = "";
             client = new DefaultTopClient(FUrlApi, Fappkey, Fappsecret, "json");
-            odcLktx = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
+            odcLktx = new OleDbConnection(conString);
             // One shared insert command for claimed coupons; its connection is opened on first use
             // and left open.
             odc = new OleDbCommand("insert into tyhq(coupon_number,buyer_nick,channel,state) values(?,?,?,?) ", odcLktx);
@@ -218,7 +218,7 @@ namespace FTopIntf
         /// </summary>
         public DataTable getCouponNumber() {
             try{
-                using OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
+                using OleDbConnection con1 = new OleDbConnection(conString);
                 con1.Open();
                 string qrySql = "select coupon_number from tyhq where rtime>#";
                 DateTime dateNow = DateTime.Now;
@@ -246,7 +246,7 @@ namespace FTopIntf
             try
             {
                 gListCN.Clear();
-                using OleDbConnection con1 = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=yhq.mdb");
+                using OleDbConnection con1 = new OleDbConnection(conString);
                 con1.Open();
                 string qrySql = "select coupon_number from tyhq where rtime>#";
                 DateTime dateNow = DateTime.Now;
@@ -488,7 +488,7 @@ namespace FTopIntf
                     if (!isFirst && nTotal > lastTotal[cid])
                     {
                         req1.PageSize = 20;
-                        req1.PageNo = lastTotal[cid]/20 + 1L;
+                        req1.PageNo = lastTotal[cid] / req1.PageSize + 1L;
                         long nTotalSum = (long)((req1.PageNo - 1) * req1.PageSize);
                         //写成循环
                         do
