@@ -1,4 +1,4 @@
-// XML file reading (J10), hex text (J11) and the grid helpers (J16).
+// XML file reading, hex text and the grid helpers.
 using System.IO;
 using System.Windows.Forms;
 using AutoUpdate;

@@ -1,5 +1,4 @@
-// TBClient over ClientBase to the service's peer: login (J1-J3, J5), visit records (J4) and the
-// title cache (J6).
+// TBClient over ClientBase to the service's peer: login, visit records and the title cache.
 using System;
 using System.Data;
 using System.IO;

@@ -1,5 +1,5 @@
-// CFTopManup over Top.Api to the platform's peer: coupon claims (J12), buyer tags (J13), sold
-// trades (J14) and recent coupon numbers (J15).
+// CFTopManup over Top.Api to the platform's peer: coupon claims, buyer tags, sold trades and
+// recent coupon numbers.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,4 +1,4 @@
-// The shop's pages and the IP location (J7-J9), read from the web peer.
+// The shop's pages and the IP location, read from the web peer.
 using System.Collections;
 using tbGoodsInfo;
 using Xunit;
